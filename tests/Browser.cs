@@ -19,11 +19,10 @@ public sealed class Browser
         var form = new Dictionary<string, string>();
         foreach (Match m in Regex.Matches(Html, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]+\" value=\"([^\"]*)\""))
             form[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
-        var text = Regex.Match(Html, "<input type=\"text\" name=\"txtName\"[^>]*>").Value;
-        if (!text.Contains("disabled"))
-            form["txtName"] = WebUtility.HtmlDecode(Regex.Match(text, "value=\"([^\"]*)\"").Groups[1].Value);
+        if (Enabled("txtName"))
+            form["txtName"] = WebUtility.HtmlDecode(Regex.Match(Html, "name=\"txtName\"[^>]*value=\"([^\"]*)\"").Groups[1].Value);
         foreach (var list in new[] { "lstCategory", "lstInstance", "lstCounter" })
-            if (!Regex.IsMatch(Html, $"<select name=\"{list}\"[^>]*disabled"))
+            if (Enabled(list))
                 form[list] = Selected(list);
         foreach (var (name, value) in fields)
             form[name] = value;
