@@ -9,7 +9,11 @@ using System.Diagnostics;
 
 public partial class _Default : System.Web.UI.Page 
 {
-    bool PerfmonStarted = false;
+    bool PerfmonStarted
+    {
+        get { return ViewState["PerfmonStarted"] != null && (bool)ViewState["PerfmonStarted"]; }
+        set { ViewState["PerfmonStarted"] = value; }
+    }
     protected void Page_Load(object sender, EventArgs e)
     {
         
@@ -33,7 +37,7 @@ public partial class _Default : System.Web.UI.Page
                 liTemp.Text = PCC[i].CategoryName;
                 liTemp.Value = PCC[i].CategoryName;
 
-                if (PCC[i].GetInstanceNames().Length > 0)
+                if (PCC[i].GetInstanceNames().Length > 0 || PCC[i].CategoryType == PerformanceCounterCategoryType.SingleInstance)
                     lstCategory.Items.Add(liTemp);
             }
 
@@ -44,7 +48,7 @@ public partial class _Default : System.Web.UI.Page
         catch (Exception ex)
         {
 
-            this.lblMessage.Text = "Error: " + ex.Message;
+            this.lblMessage.Text = "Error: " + Server.HtmlEncode(ex.Message);
         }
 
     }
@@ -89,7 +93,7 @@ public partial class _Default : System.Web.UI.Page
         }
         catch (Exception ex)
         {
-            this.lblMessage.Text = "Error: " + ex.Message;
+            this.lblMessage.Text = "Error: " + Server.HtmlEncode(ex.Message);
         }
     }
 
@@ -130,7 +134,7 @@ public partial class _Default : System.Web.UI.Page
         catch (Exception ex)
         {
             
-            this.lblMessage.Text = "Error: " + ex.Message;  
+            this.lblMessage.Text = "Error: " + Server.HtmlEncode(ex.Message);  
         }
 
 
@@ -206,6 +210,10 @@ public partial class _Default : System.Web.UI.Page
 
         if (lstCategory.SelectedValue != "-1" && lstInstance.SelectedValue != "-1" && lstCounter.SelectedValue != "-1")
         {
+            utilities.Instance = this.lstInstance.SelectedValue;
+            utilities.Category = this.lstCategory.SelectedValue;
+            utilities.Counter = this.lstCounter.SelectedValue;
+            utilities.ServerName = this.txtName.Text;
             btnStop.Enabled = true;
             btnStart.Enabled = false;
             btnLoadCounters.Enabled = false;
@@ -256,6 +264,7 @@ public partial class _Default : System.Web.UI.Page
     {
         StopPerfmon();
         LoadCounters(this.txtName.Text, "Processor", "_Total");
+        LoadInstances(this.txtName.Text, "Processor");
         this.lstCategory.SelectedValue = "Processor";
         this.lstInstance.SelectedValue = "_Total";
         this.lstCounter.SelectedValue = "% Processor Time";
@@ -269,6 +278,7 @@ public partial class _Default : System.Web.UI.Page
         StopPerfmon();
         LoadCounters(this.txtName.Text, "Memory", "");
         this.lstCategory.SelectedValue = "Memory";
+        this.lstInstance.Items.Clear();
         this.lstInstance.SelectedValue = "";
         this.lstCounter.SelectedValue = "Available MBytes";
 
@@ -278,8 +288,9 @@ public partial class _Default : System.Web.UI.Page
     protected void btnHardDrive_Click(object sender, EventArgs e)
     {
         StopPerfmon();
-        LoadCounters(this.txtName.Text, "Logical Disk", "C:");
-        this.lstCategory.SelectedValue = "Logical Disk";
+        LoadCounters(this.txtName.Text, "LogicalDisk", "C:");
+        LoadInstances(this.txtName.Text, "LogicalDisk");
+        this.lstCategory.SelectedValue = "LogicalDisk";
         this.lstInstance.SelectedValue = "C:";
         this.lstCounter.SelectedValue = "Free Megabytes";
 
@@ -290,8 +301,9 @@ public partial class _Default : System.Web.UI.Page
     protected void btnHDRead_Click(object sender, EventArgs e)
     {
         StopPerfmon();
-        LoadCounters(this.txtName.Text, "Logical Disk", "C:");
-        this.lstCategory.SelectedValue = "Logical Disk";
+        LoadCounters(this.txtName.Text, "LogicalDisk", "C:");
+        LoadInstances(this.txtName.Text, "LogicalDisk");
+        this.lstCategory.SelectedValue = "LogicalDisk";
         this.lstInstance.SelectedValue = "C:";
         this.lstCounter.SelectedValue = "Disk Read Bytes/sec";
 
@@ -302,8 +314,9 @@ public partial class _Default : System.Web.UI.Page
     protected void btnHDWrite_Click(object sender, EventArgs e)
     {
         StopPerfmon();
-        LoadCounters(this.txtName.Text, "Logical Disk", "C:");
-        this.lstCategory.SelectedValue = "Logical Disk";
+        LoadCounters(this.txtName.Text, "LogicalDisk", "C:");
+        LoadInstances(this.txtName.Text, "LogicalDisk");
+        this.lstCategory.SelectedValue = "LogicalDisk";
         this.lstInstance.SelectedValue = "C:";
         this.lstCounter.SelectedValue = "Disk Write Bytes/sec";
 

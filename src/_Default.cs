@@ -129,7 +129,7 @@ public class _Default : System.Web.UI.Page, System.Web.SessionState.IRequiresSes
         }
         catch (Exception ex)
         {
-            lblMessage.Text = ex.Message;
+            lblMessage.Text = Server.HtmlEncode(ex.Message);
         }
     }
 
@@ -181,7 +181,7 @@ public class _Default : System.Web.UI.Page, System.Web.SessionState.IRequiresSes
         }
         catch (Exception ex)
         {
-            lblMessage.Text = ex.Message;
+            lblMessage.Text = Server.HtmlEncode(ex.Message);
         }
     }
 
@@ -235,7 +235,7 @@ public class _Default : System.Web.UI.Page, System.Web.SessionState.IRequiresSes
         }
         catch (Exception ex)
         {
-            lblMessage.Text = ex.Message;
+            lblMessage.Text = Server.HtmlEncode(ex.Message);
         }
     }
 
@@ -431,7 +431,7 @@ public class _Default : System.Web.UI.Page, System.Web.SessionState.IRequiresSes
         }
         catch (Exception ex)
         {
-            lblMessage.Text = ex.Message;
+            lblMessage.Text = Server.HtmlEncode(ex.Message);
         }
     }
 
