@@ -171,13 +171,6 @@ public partial class _Default : System.Web.UI.Page
 
         if (this.lstCategory.SelectedValue.Length > 0)
         {
-
-            utilities.Instance = this.lstInstance.SelectedValue;
-            utilities.Category = this.lstCategory.SelectedValue;
-            utilities.Counter = this.lstCounter.SelectedValue;
-            utilities.ServerName = this.txtName.Text;
-            
-          
             StartPerfmon();
             
         }
