@@ -265,10 +265,8 @@ public class _Default : System.Web.UI.Page, System.Web.SessionState.IRequiresSes
             bool bFirst = false;
             float fDataLow = 0;
             float fDataAverage = 0;
-            float fValue;
-            foreach (Object oValue in alData)
+            foreach (float fValue in alData)
             {
-                fValue = (float) oValue;
                 if (fValue > fHigh)
                 {
                     fHigh = fValue;
@@ -294,7 +292,7 @@ public class _Default : System.Web.UI.Page, System.Web.SessionState.IRequiresSes
             // Show statistic
             if (alData.Count > 0)
             {
-                lblLast.Text = FormatNumber((float)alData[alData.Count - 1]);
+                lblLast.Text = FormatNumber(alData[alData.Count - 1]);
             }
             else
             {
@@ -322,8 +320,7 @@ public class _Default : System.Web.UI.Page, System.Web.SessionState.IRequiresSes
                 if (iCount < alData.Count)
                 {
                     bDraw = true;
-                    double rate = alData[iCount] / fHigh;
-                    iHeight = (int)( rate * tblData.Height.Value);
+                    iHeight = (int)(alData[iCount] / fHigh * tblData.Height.Value);
                     iCol = (int)(alData[iCount] / fHigh * 255);
                 }
                 if (iHeight < 1)
